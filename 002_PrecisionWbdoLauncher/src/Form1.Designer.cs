@@ -199,7 +199,7 @@ namespace Precision.WbdoLauncher
             tbSearch.Location = new Point(0, 0);
             tbSearch.Margin = new Padding(0);
             tbSearch.Name = "tbSearch";
-            tbSearch.PlaceholderText = "Search";
+            // tbSearch.PlaceholderText = "Search"; (.NET Framework's TextBox has no placeholder)
             tbSearch.Size = new Size(210, 23);
             tbSearch.TabIndex = 2;
             tbSearch.WordWrap = false;

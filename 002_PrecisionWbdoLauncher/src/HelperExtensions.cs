@@ -1,6 +1,7 @@
 using OpenQA.Selenium;
 using OpenQA.Selenium.Support.UI;
 using Serilog;
+using System.Diagnostics.CodeAnalysis;
 using SeleniumExtras.WaitHelpers;
 
 namespace Precision.WbdoLauncher;
@@ -68,5 +69,22 @@ internal static class HelperExtensions
             Log.Warning("order grid is not ready yet");
             return isReady;
         }
+    }
+
+    public static bool TryGetElement(this ISearchContext context, By by, [NotNullWhen(true)] out IWebElement? element)
+    {
+        element = context.FindElements(by).FirstOrDefault();
+        return element is not null;
+    }
+
+    public static bool IsElementPresent(this ISearchContext context, By by) => context.FindElements(by).Count > 0;
+
+    /// <summary>
+    /// Logs through the given log method and hands the target on.
+    /// </summary>
+    public static T Debug<T>(this T target, Action<string, object?[]?> log, string messageTemplate, params object?[] propertyValues)
+    {
+        log(messageTemplate, propertyValues);
+        return target;
     }
 }

@@ -45,7 +45,7 @@ namespace Precision.WbdoLauncher
 
         #region Methods
 
-        public void PerformAction(IWebDriver driver, string arguments)
+        public string PerformAction(IWebDriver driver, string arguments)
         {
             try
             {
@@ -89,6 +89,7 @@ namespace Precision.WbdoLauncher
                 // "no usable dealer" is detected.
                 if (dealerParsedIdp.Value == null) throw new BrowserActionException("No valid dealer found in IDP settings", false, nameof(PerformAction));
                 concepsEngine.UploadMacrosForMultiple(driver, dealerParsedIdp);
+                return string.Empty;
                 #endregion Initialize selenium
             }
             catch (WebDriverException e) when (e.Message.Contains("unknown error", StringComparison.OrdinalIgnoreCase))

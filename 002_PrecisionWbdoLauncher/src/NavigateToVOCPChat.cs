@@ -34,7 +34,7 @@ namespace Precision.WbdoLauncher
 
         #region Methods
 
-        public void PerformAction(IWebDriver driver, string arguments)
+        public string PerformAction(IWebDriver driver, string arguments)
         {
             try
             {
@@ -43,6 +43,7 @@ namespace Precision.WbdoLauncher
                 ConcepsEngine concepsEngine = new ConcepsEngine(TIMEOUT, SLEEP);
 
                 concepsEngine.NavigateToVOCPChat(driver);
+                return string.Empty;
             }
             catch (WebDriverException e) when (e.Message.Contains("unknown error", StringComparison.OrdinalIgnoreCase))
             {

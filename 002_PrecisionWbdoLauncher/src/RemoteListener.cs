@@ -49,7 +49,7 @@ public class RemoteListener : BackgroundService
         {
             try
             {
-                using NamedPipeServerStream pipeServer = new("PrecisionWbdoLogin", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.CurrentUserOnly);
+                using NamedPipeServerStream pipeServer = new("PrecisionWbdoLogin", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 log.Information("Waiting for client connection...");
                 // Cancellation here throws OperationCanceledException, which is not caught and
                 // ends the listener loop.
@@ -196,7 +196,7 @@ public class RemoteListener : BackgroundService
 
         try
         {
-            using NamedPipeClientStream pipeClient = new(".", pipeName, PipeDirection.InOut, PipeOptions.CurrentUserOnly);
+            using NamedPipeClientStream pipeClient = new(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
             // Waits at most 1000 ms for the requesting app to be listening; a timeout ends up in
             // the catch toast.
             await pipeClient.ConnectAsync(timeout: 1000);

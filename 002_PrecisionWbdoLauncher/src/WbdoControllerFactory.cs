@@ -10,6 +10,7 @@ using Serilog;
 using Serilog.Context;
 using System.Threading;
 using System.Threading.Tasks;
+using Timer = System.Threading.Timer;
 
 namespace Precision.WbdoLauncher;
 
@@ -95,7 +96,7 @@ public sealed class WbdoControllerFactory : IDisposable
         {
             _wbdoControllers.Remove(dealerCode);
             controller?.Dispose();
-            throw new BrowserActionException(e.Message, e, isDisplayable: true, "Launch Wbdo");
+            throw new BrowserActionException(e.Message, e, isCritical: true, "Launch Wbdo");
         }
 
         if (updateProblem is not null)
@@ -129,10 +130,10 @@ public sealed class WbdoControllerFactory : IDisposable
             using (var db = scope.ServiceProvider.GetRequiredService<LocalDataContext>())
             {
                 var login = await db.GetDealerLoginAsync(actions.DealerCode) ?? throw new BrowserActionException(
-                    $"Please let IT know: Unknown dealer code ({actions.DealerCode})", isDisplayable: true,
+                    $"Please let IT know: Unknown dealer code ({actions.DealerCode})", isCritical: true,
                     "PerformActions");
                 if (login.PasswordExpired)
-                    throw new BrowserActionException("Dealer's password has expired.", isDisplayable: true,
+                    throw new BrowserActionException("Dealer's password has expired.", isCritical: true,
                         "Login Wbdo");
 
                 controller = await CreateControllerAndLogin(actions.DealerCode, login.UserName, login.Password);
@@ -173,7 +174,7 @@ public sealed class WbdoControllerFactory : IDisposable
     {
         using var dc = LogContext.PushProperty("DealerCode", actions.DealerCode);
         
-        if (actions.Actions.Any(x => x.ActionName == nameof(CloseBrowser)) is false) return false;
+        if (actions.Actions.Any(x => x.ActionName == BrowserActionNames.CloseBrowser) is false) return false;
         // A close request with no dealer code closes every browser, not just one.
         if (actions.DealerCode.IsNullOrEmpty())
         {

@@ -34,15 +34,18 @@ internal class LocalDataContext : DbContext
     modelBuilder.Entity<DealerLogin>()
         .HasNoKey();
 
+    modelBuilder.Entity<IDPSettings>()
+        .HasNoKey();
+
     modelBuilder.Entity<WholesaleVehicle>(entity =>
     {
       entity.HasNoKey();
 
       // Keyless entity built from a raw join; each vehicle appears once for every Vehicle_OTD row
       // that matches it.
-      entity.ToSqlQuery(@"SELECT v.Name AS VehicleName, o.WholesaleVehicleName, v.Brand
+      entity.ToQuery(() => Set<WholesaleVehicle>().FromSqlRaw(@"SELECT v.Name AS VehicleName, o.WholesaleVehicleName, v.Brand
                     FROM Vehicle v
-                    JOIN Vehicle_OTD o ON v.VehicleKey = o.VehicleKey");
+                    JOIN Vehicle_OTD o ON v.VehicleKey = o.VehicleKey"));
     });
   }
   
@@ -114,6 +117,17 @@ internal class LocalDataContext : DbContext
         .ToArray();
   }
 
+  /// <summary>
+  /// Where the IDP sheet is and which of its columns to read (see GoogleFactory).
+  /// </summary>
+  public IDPSettings[] GetIDPSettingsFromSQL()
+  {
+    return Set<IDPSettings>()
+        .FromSqlRaw(/*lang=sql*/ "SELECT AppName, Property, Value FROM IDP_Settings WHERE AppName = @p0", "WbdoLauncher")
+        .AsNoTracking()
+        .ToArray();
+  }
+
   public string GetBrand(string vehicle)
   {
     // Matches on either the vehicle name or the wholesale name; the result is null when nothing
@@ -146,6 +160,15 @@ internal class IDPSettings
 }
 
 #nullable disable
+internal class DealerLogin
+{
+  public int DealerID { get; set; }
+  public string DealerCode { get; set; } = string.Empty;
+  public string UserName { get; set; } = string.Empty;
+  public string Password { get; set; } = string.Empty;
+  public bool PasswordExpired { get; set; }
+}
+
 internal class Vehicle
 {
   [System.ComponentModel.DataAnnotations.Schema.Column("Name")]

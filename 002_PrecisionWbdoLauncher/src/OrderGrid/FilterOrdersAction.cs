@@ -30,8 +30,8 @@ internal class FilterOrdersAction : IBrowserAction
 
         var filterParts = arguments.Split(
             '|',
-            StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries
-        );
+            StringSplitOptions.None
+        ).Select(x => x.Trim()).Where(x => x.Length > 0).ToArray();
         if (filterParts.Length != 2)
         {
             throw new BrowserActionException(
@@ -44,8 +44,8 @@ internal class FilterOrdersAction : IBrowserAction
         var columnName = filterParts[0];
         var desiredFilterOptions = filterParts[1].Split(
             ',',
-            StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries
-        );
+            StringSplitOptions.None
+        ).Select(x => x.Trim()).Where(x => x.Length > 0).ToArray();
 
         // Deselect all available orders
         OrderGridHelpers.ToggleSelectAll(driver, false);

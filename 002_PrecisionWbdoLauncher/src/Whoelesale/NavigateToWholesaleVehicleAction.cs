@@ -4,9 +4,9 @@ using OpenQA.Selenium.Support.UI;
 using Precision.WbdoLauncher.Data;
 using Serilog;
 using SeleniumExtras.WaitHelpers;
-using Wholesale = Precision.WbdoLauncher.Wholesale.Helpers;
 
 namespace Precision.WbdoLauncher.Whoelesale;
+using Wholesale = Precision.WbdoLauncher.Wholesale.Helpers;
 
 /// <summary>
 /// Opens the wholesale tab and its iframe, then selects the named vehicle there.

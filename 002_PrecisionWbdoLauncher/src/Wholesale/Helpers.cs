@@ -71,7 +71,7 @@ internal static class Helpers
         return result;
     }
 
-    public static void SelectWholesaleVehicle(IWebDriver driver, string vehicleName, bool retry = true)
+    public static void SelectWholesaleVehicle(IWebDriver driver, string vehicleName, bool retry = true, bool ignoreErrors = false)
     {
         var wholesaleVehicleName = GetWholesaleVehicle(vehicleName).WholesaleVehicleName;
         try
@@ -116,6 +116,10 @@ internal static class Helpers
             // The retry passes the wholesale name, so it must also resolve through
             // GetWholesaleVehicle, and retry: false limits it to one extra attempt.
             SelectWholesaleVehicle(driver, wholesaleVehicleName, retry: false);
+        }
+        catch (Exception ex) when (ignoreErrors)
+        {
+            Log.Warning("Couldn't select Vehicle Line: '{v}': {message}", wholesaleVehicleName, ex.Message);
         }
     }
     public static bool WaitWhileWholesaleIsBusy(IWebDriver driver)
