@@ -105,6 +105,7 @@ public sealed class WbdoControllerFactory : IDisposable
             // Every controller is closed before updating, so other dealers' browsers are shut as
             // well and must log in again on their next request.
             CloseControllers();
+            _wbdoControllers[dealerCode] = controller;
             var chromeUpdater = _serviceProvider.GetRequiredService<ChromeUpdater>();
             await chromeUpdater.Update();
             await controller.OpenWbdoSessionAsync();

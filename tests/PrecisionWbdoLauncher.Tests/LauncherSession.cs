@@ -1,0 +1,140 @@
+using System.Reflection;
+using Microsoft.Data.Sqlite;
+using Precision.WbdoLauncher;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Precision.WbdoLauncher.Tests;
+
+/// <summary>
+/// Runs the launcher as its Main does, on an STA thread of its own, against a fresh stand-in
+/// database in a folder of the session's; the window's members are reached through reflection.
+/// </summary>
+internal sealed class LauncherSession : IDisposable
+{
+    private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+    private readonly Thread _thread;
+    public readonly string DatabaseDirectory = Path.Combine(Path.GetTempPath(), "wbdo-tests-" + Guid.NewGuid().ToString("N"));
+    public string DatabaseFile => Path.Combine(DatabaseDirectory, "Precision_App_Config.db");
+    public Form Form { get; private set; } = null!;
+
+    public LauncherSession(bool withDatabase = true, bool withSchema = true, bool waitForDealers = true)
+    {
+        Directory.CreateDirectory(DatabaseDirectory);
+        if (withDatabase)
+            BuildDatabase(withSchema);
+        Environment.SetEnvironmentVariable("SQLSERVER_STANDIN_DIR", DatabaseDirectory);
+        // The WBDO stand-in's Chromium flags and driver listing, as the README's start sets them.
+        Environment.SetEnvironmentVariable("Chrome__Arguments", File.ReadAllText(Path.Combine(Root, "stubs/wbdo/chromium-flags")).Trim());
+        Environment.SetEnvironmentVariable("Chrome__DriverListingUrl", "http://127.0.0.1:8080/chrome-for-testing/known-good-versions-with-downloads.json");
+        _thread = StartMain();
+        Form = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == Form1.AppTextName && !x.IsDisposed));
+        if (waitForDealers)
+            WaitFor(() => Ui(() => Dealers.Count > 0 && Dealers[0] is Dealer));
+    }
+
+    public static Thread StartMain()
+    {
+        var main = typeof(Form1).Assembly.EntryPoint!;
+        var thread = new Thread(() => ((Task)main.Invoke(null, new object[] { Array.Empty<string>() })!).Wait());
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return thread;
+    }
+
+    public void BuildDatabase(bool withSchema = true)
+    {
+        using var connection = new SqliteConnection($"Data Source={DatabaseFile}");
+        connection.Open();
+        var files = withSchema ? new[] { "002_PrecisionWbdoLauncher/src/Data/schema.sql", "stubs/SqlServer/sample-data.sql" } : Array.Empty<string>();
+        foreach (var batch in files.SelectMany(f => File.ReadAllText(Path.Combine(Root, f)).Split(new[] { "\nGO" }, StringSplitOptions.None)))
+            Execute(batch);
+        if (!withSchema)
+            Execute("CREATE TABLE Unrelated (x int)");
+
+        void Execute(string sql)
+        {
+            using var command = connection.CreateCommand();
+            command.CommandText = sql;
+            command.ExecuteNonQuery();
+        }
+    }
+
+    public WbdoControllerFactory Factory => Field<WbdoControllerFactory>("_controllerFactory");
+
+    /// <summary>The factory's controllers, read without TryGetController's clean-up.</summary>
+    public Dictionary<string, WbdoController> Controllers =>
+        (Dictionary<string, WbdoController>)typeof(WbdoControllerFactory).GetField("_wbdoControllers", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(Factory)!;
+
+    /// <summary>Selects the dealer in the list and double-clicks it, as the user does.</summary>
+    public void DoubleClickDealer(string dealerName)
+    {
+        var list = Field<ListBox>("lbDealers");
+        Ui(() => list.SelectedItem = list.Items.OfType<Dealer>().Single(x => x.DealerName == dealerName));
+        Call("Dealers_DoubleClick", list, EventArgs.Empty);
+    }
+
+    public ListBox.ObjectCollection Dealers => Field<ListBox>("lbDealers").Items;
+
+    public string[] DealerNames => Ui(() => Dealers.OfType<Dealer>().Select(x => x.DealerName).ToArray());
+
+    public T Field<T>(string name) => (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(Form)!;
+
+    public void Call(string method, params object?[] args) =>
+        Ui(() => typeof(Form1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(Form, args));
+
+    public T Ui<T>(Func<T> func) => (T)Form.Invoke(func);
+
+    public void Ui(Action action) => Form.Invoke(action);
+
+    public static T WaitFor<T>(Func<T?> probe, int seconds = 30)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
+        while (true)
+        {
+            Exception? failure = null;
+            try
+            {
+                var value = probe();
+                if (value is not null && !Equals(value, false))
+                    return value;
+            }
+            catch (Exception ex) when (ex is not Xunit.Sdk.XunitException)
+            {
+                // a page in the middle of reloading; look again
+                failure = ex;
+            }
+            if (DateTime.UtcNow > deadline)
+                throw new TimeoutException("Condition not met in time", failure);
+            Thread.Sleep(100);
+        }
+    }
+
+    /// <summary>The open message box titled "Fail", its text, and a click on one of its buttons.</summary>
+    public static (Form Box, string Text) WaitForMessageBox()
+    {
+        var box = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == "Fail" && x.Visible));
+        // Mono's message box draws its text itself and keeps it in a field.
+        var text = box.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+            .Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(box) as string);
+        return (box, string.Join(" ", text));
+    }
+
+    public static void Click(Form box, string button) =>
+        box.Invoke(new Action(() => AllControls(box).OfType<Button>().First(x => x.Text.Replace("&", "") == button).PerformClick()));
+
+    private static IEnumerable<Control> AllControls(Control control) =>
+        control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
+
+    public bool Closed(int seconds = 20) => _thread.Join(TimeSpan.FromSeconds(seconds));
+
+    public void Dispose()
+    {
+        foreach (var box in Application.OpenForms.Cast<Form>().Where(x => x.Text == "Fail").ToArray())
+            box.Invoke(new Action(box.Close));
+        if (_thread.IsAlive)
+            Ui(() => Form.Close());
+        Closed();
+        Environment.SetEnvironmentVariable("SQLSERVER_STANDIN_DIR", null);
+    }
+}
