@@ -13,51 +13,75 @@ namespace Precision.WbdoLauncher.Tests;
 internal sealed class LauncherSession : IDisposable
 {
     private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
-    private readonly Thread _thread;
+    private readonly ManualResetEventSlim _mainDone;
     public readonly string DatabaseDirectory = Path.Combine(Path.GetTempPath(), "wbdo-tests-" + Guid.NewGuid().ToString("N"));
     public string DatabaseFile => Path.Combine(DatabaseDirectory, "Precision_App_Config.db");
     public Form Form { get; private set; } = null!;
 
-    public LauncherSession(bool withDatabase = true, bool withSchema = true, bool waitForDealers = true)
+    public LauncherSession(bool withDatabase = true, bool waitForDealers = true)
     {
         Directory.CreateDirectory(DatabaseDirectory);
         if (withDatabase)
-            BuildDatabase(withSchema);
+            BuildDatabase();
         Environment.SetEnvironmentVariable("SQLSERVER_STANDIN_DIR", DatabaseDirectory);
         // The WBDO stand-in's Chromium flags and driver listing, as the README's start sets them.
         Environment.SetEnvironmentVariable("Chrome__Arguments", File.ReadAllText(Path.Combine(Root, "stubs/wbdo/chromium-flags")).Trim());
         Environment.SetEnvironmentVariable("Chrome__DriverListingUrl", "http://127.0.0.1:8080/chrome-for-testing/known-good-versions-with-downloads.json");
-        _thread = StartMain();
-        Form = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == Form1.AppTextName && !x.IsDisposed));
+        var earlier = Application.OpenForms.Cast<Form>().ToArray();
+        _mainDone = StartMain();
+        Form = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x is Form1 && !earlier.Contains(x)));
         if (waitForDealers)
             WaitFor(() => Ui(() => Dealers.Count > 0 && Dealers[0] is Dealer));
     }
 
-    public static Thread StartMain()
+    public static void RunMain() =>
+        ((Task)typeof(Form1).Assembly.EntryPoint!.Invoke(null, new object[] { Array.Empty<string>() })!).Wait();
+
+    /// <summary>
+    /// Runs Main on a new STA thread. Mono's WinForms context posts await continuations to the first
+    /// thread that ever ran a message loop, so each session's thread gets a context of its own.
+    /// </summary>
+    private static ManualResetEventSlim StartMain()
     {
-        var main = typeof(Form1).Assembly.EntryPoint!;
-        var thread = new Thread(() => ((Task)main.Invoke(null, new object[] { Array.Empty<string>() })!).Wait());
+        var done = new ManualResetEventSlim();
+        var thread = new Thread(() =>
+        {
+            try
+            {
+                WindowsFormsSynchronizationContext.AutoInstall = false;
+                var pump = new Control();
+                pump.CreateControl();
+                SynchronizationContext.SetSynchronizationContext(new ThreadContext(pump));
+                RunMain();
+            }
+            finally
+            {
+                done.Set();
+            }
+        });
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
-        return thread;
+        return done;
     }
 
-    public void BuildDatabase(bool withSchema = true)
+    private sealed class ThreadContext : SynchronizationContext
     {
-        using var connection = new SqliteConnection($"Data Source={DatabaseFile}");
-        connection.Open();
-        var files = withSchema ? new[] { "002_PrecisionWbdoLauncher/src/Data/schema.sql", "stubs/SqlServer/sample-data.sql" } : Array.Empty<string>();
+        private readonly Control _pump;
+
+        public ThreadContext(Control pump) => _pump = pump;
+
+        public override void Post(SendOrPostCallback d, object? state) => _pump.BeginInvoke(d, state);
+
+        public override void Send(SendOrPostCallback d, object? state) => _pump.Invoke(d, state);
+
+        public override SynchronizationContext CreateCopy() => this;
+    }
+
+    public void BuildDatabase()
+    {
+        var files = new[] { "002_PrecisionWbdoLauncher/src/Data/schema.sql", "stubs/SqlServer/sample-data.sql" };
         foreach (var batch in files.SelectMany(f => File.ReadAllText(Path.Combine(Root, f)).Split(new[] { "\nGO" }, StringSplitOptions.None)))
             Execute(batch);
-        if (!withSchema)
-            Execute("CREATE TABLE Unrelated (x int)");
-
-        void Execute(string sql)
-        {
-            using var command = connection.CreateCommand();
-            command.CommandText = sql;
-            command.ExecuteNonQuery();
-        }
     }
 
     public WbdoControllerFactory Factory => Field<WbdoControllerFactory>("_controllerFactory");
@@ -72,6 +96,15 @@ internal sealed class LauncherSession : IDisposable
         var list = Field<ListBox>("lbDealers");
         Ui(() => list.SelectedItem = list.Items.OfType<Dealer>().Single(x => x.DealerName == dealerName));
         Call("Dealers_DoubleClick", list, EventArgs.Empty);
+    }
+
+    public void Execute(string sql)
+    {
+        using var connection = new SqliteConnection($"Data Source={DatabaseFile}");
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = sql;
+        command.ExecuteNonQuery();
     }
 
     public ListBox.ObjectCollection Dealers => Field<ListBox>("lbDealers").Items;
@@ -120,19 +153,20 @@ internal sealed class LauncherSession : IDisposable
         return (box, string.Join(" ", text));
     }
 
-    public static void Click(Form box, string button) =>
+    public static void Click(Form box, string button)
+    {
         box.Invoke(new Action(() => AllControls(box).OfType<Button>().First(x => x.Text.Replace("&", "") == button).PerformClick()));
+        WaitFor(() => !Application.OpenForms.Cast<Form>().Contains(box));
+    }
 
     private static IEnumerable<Control> AllControls(Control control) =>
         control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
 
-    public bool Closed(int seconds = 20) => _thread.Join(TimeSpan.FromSeconds(seconds));
+    public bool Closed(int seconds = 20) => _mainDone.Wait(TimeSpan.FromSeconds(seconds));
 
     public void Dispose()
     {
-        foreach (var box in Application.OpenForms.Cast<Form>().Where(x => x.Text == "Fail").ToArray())
-            box.Invoke(new Action(box.Close));
-        if (_thread.IsAlive)
+        if (!_mainDone.IsSet)
             Ui(() => Form.Close());
         Closed();
         Environment.SetEnvironmentVariable("SQLSERVER_STANDIN_DIR", null);

@@ -38,7 +38,10 @@ public class LauncherWindowTests
     [Fact]
     public void Any_other_database_error_shows_Load_Dealers_failed()
     {
-        using var session = new LauncherSession(withSchema: false, waitForDealers: false);
+        using var session = new LauncherSession();
+        session.Execute("DROP VIEW vwActiveDealerCodes");
+
+        session.Ui(() => session.Form.BeginInvoke(new Action(session.Field<Button>("btnRefresh").PerformClick)));
 
         var (box, text) = LauncherSession.WaitForMessageBox();
         Assert.Contains("Load Dealers failed", text);
@@ -142,7 +145,9 @@ public class LauncherWindowTests
     {
         using var session = new LauncherSession();
 
-        var second = LauncherSession.StartMain();
+        var second = new Thread(LauncherSession.RunMain);
+        second.SetApartmentState(ApartmentState.STA);
+        second.Start();
 
         Assert.True(second.Join(TimeSpan.FromSeconds(10)));
         Assert.Single(Application.OpenForms.Cast<Form>(), x => x.Text == Form1.AppTextName);
