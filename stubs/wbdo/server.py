@@ -4,7 +4,7 @@ HTTPS on 8443 for Chromium, which reaches the sites' hard-coded hosts through ho
 flags in chromium-flags); plain HTTP on 8080 for what the launcher fetches itself (the Chrome-for-
 Testing listing and driver, the IDP sheet) and for the runs' own look-ups (/_standin/...).
 Users and passwords are those of the SQL Server stand-in's database."""
-import http.cookies, io, json, os, re, secrets, shutil, sqlite3, ssl, subprocess, sys, threading, urllib.parse, zipfile
+import csv, http.cookies, io, json, os, re, secrets, shutil, sqlite3, ssl, subprocess, sys, threading, urllib.parse, zipfile
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 HERE = os.path.dirname(os.path.abspath(__file__))
@@ -14,7 +14,8 @@ WBDO = "https://wbdo.dealerconnection.com/"
 STS = "https://corp.sts.ford.com/adfs/oauth2/authorize?client_id=wbdo&redirect_uri=" + urllib.parse.quote(WBDO)
 FSN = "https://www.wslb2b.ford.com/login.cgi"
 EXPIRING_SOON = {"hilltop"}      # users shown the "password expires soon" page
-STATE = {"login_page": "sts", "tokens": {}, "sessions": {}}
+MISSING_LINES = {"BRONCO 2DR"}  # wholesale lines the dropdown lacks
+STATE = {"login_page": "sts", "tokens": {}, "sessions": {}, "approvals": []}
 LOCK = threading.Lock()
 
 
@@ -76,7 +77,8 @@ class Handler(BaseHTTPRequestHandler):
         params = {k: v[0] for k, v in urllib.parse.parse_qs(url.query).items()}
         handler = {
             "corp.sts.ford.com": self.sts, "www.wslb2b.ford.com": self.fsn,
-            "wbdo.dealerconnection.com": self.wbdo,
+            "wbdo.dealerconnection.com": self.wbdo, "www.fmcdealer.dealerconnection.com": self.chat,
+            "www.fmcdealervt3270.ford.com": self.terminal,
         }.get(host, self.local)
         handler(method, url.path, params)
 
@@ -115,11 +117,30 @@ class Handler(BaseHTTPRequestHandler):
         session = self.session()
         if session is None:
             return self.redirect(STS if STATE["login_page"] == "sts" else FSN)
+        if path == "/wholesale":
+            lines = "".join("<li>%s</li>" % r[0] for r in query("SELECT DISTINCT WholesaleVehicleName FROM Vehicle_OTD ORDER BY 1")
+                            if r[0] not in MISSING_LINES)
+            return self.send(page("wholesale.html", lines=lines))
+        if path == "/wholesale/approve":
+            STATE["approvals"].append(json.loads(self.form()))
+            return self.send("ok", content_type="text/plain")
         if path == "/salescode" and method == "POST":
             session["active"] = self.form()
             return self.send("ok", content_type="text/plain")
         codes = "".join('<div class="SCListCont" data-code="%s"><span>%s</span></div>' % (c, c) for c in sales_codes(session["user"]))
-        self.send(page("wbdo.html", active=session["active"], codes=codes))
+        division, country = query("SELECT DivisionCode, Country FROM vwActiveDealerCodes WHERE DealerCode = ?", session["active"])[0]
+        lines = {}
+        for name, line, brand in query("SELECT DISTINCT Name, ModelLineId, Brand FROM Vehicle WHERE ModelLineId NOT LIKE '%-OLD'"):
+            lines.setdefault(brand, []).append({"id": line, "name": name})
+        self.send(page("wbdo.html", active=session["active"], codes=codes, division=division, country=country, lines=json.dumps(lines)))
+
+    # --- the 3270 terminal and its playback window ---
+    def terminal(self, method, path, params):
+        self.send(page("playback.html" if path.endswith("playback.html") else "terminal.html"))
+
+    # --- the support chat page ---
+    def chat(self, method, path, params):
+        self.send(page("chat.html"))
 
     # --- plain HTTP: the runs' own look-ups ---
     def local(self, method, path, params):
@@ -130,6 +151,11 @@ class Handler(BaseHTTPRequestHandler):
             return self.send(json.dumps(listing()), content_type="application/json")
         if path == "/chromedriver-linux64.zip":
             return self.send(driver_zip(), content_type="application/zip")
+        if path.startswith("/v4/spreadsheets/"):
+            with open(os.path.join(HERE, "idp-sheet.csv")) as f:
+                return self.send(json.dumps({"majorDimension": "ROWS", "values": list(csv.reader(f))}), content_type="application/json")
+        if path == "/_standin/approvals":
+            return self.send(json.dumps(STATE["approvals"]), content_type="application/json")
         if path == "/_standin/sessions":
             return self.send(json.dumps(list(STATE["sessions"].values())), content_type="application/json")
         self.send("not found", 404, "text/plain")

@@ -34,8 +34,8 @@ internal sealed class LauncherSession : IDisposable
             WaitFor(() => Ui(() => Dealers.Count > 0 && Dealers[0] is Dealer));
     }
 
-    public static void RunMain() =>
-        ((Task)typeof(Form1).Assembly.EntryPoint!.Invoke(null, new object[] { Array.Empty<string>() })!).Wait();
+    /// <summary>The program's entry point, which waits for the async Main to end.</summary>
+    public static void RunMain() => typeof(Form1).Assembly.EntryPoint!.Invoke(null, new object[] { Array.Empty<string>() });
 
     /// <summary>
     /// Runs Main on a new STA thread. Mono's WinForms context posts await continuations to the first

@@ -35,7 +35,7 @@ internal class SelectOrdersAction : IBrowserAction
             var commissionArray = arguments.Split(',');
             log.Information("Starting SelectOrders process");
 
-            throw new NotImplementedException("This isn't really done yet.");
+            return SelectOrderRows(driver, commissionArray).ToString();
         }
         catch (Exception ex)
         {

@@ -152,12 +152,12 @@ internal class CommitWholesaleAction : IBrowserAction
         public CommitmentEntry[] Commitments { get; set; }
 
         /// <summary>
-        /// Entries are separated by '|', fields within an entry by '~', e.g.
-        /// "F1~Name~10~12|F2~Other~5".
+        /// The wholesale vehicle name comes before '!', then entries separated by '|', fields within
+        /// an entry by '~', e.g. "V1!F1~Name~10~12|F2~Other~5".
         /// </summary>
         public CommitWholesaleActionArgs(string arguments)
         {
-            Commitments = arguments
+            Commitments = arguments.Substring(arguments.IndexOf('!') + 1)
                 .Split("|")
                 .Select(x => new CommitmentEntry(x))
                 .ToArray();
