@@ -184,7 +184,7 @@ internal class CommitWholesaleAction : IBrowserAction
 
         public string FeatureCode { get; set; }
         public string Commitment { get; set; }
-        public string Demand { get; set; }
+        public string Demand { get; set; } = string.Empty;
         public string Name { get; set; }
     }
 }
