@@ -68,11 +68,11 @@ namespace Precision.WbdoLauncher
                 // of the other kind.
                 if (Regex.IsMatch(indDealers[0], @"^[a-zA-Z0-9]\d{4}$"))
                 {
-                    dealerList = localDataContext.Dealers.Where(x => indDealers.Contains(x.DealerCode)).ToList();
+                    dealerList = localDataContext.Dealers.Where(x => indDealers.AsEnumerable().Contains(x.DealerCode)).ToList();
                 }
                 else
                 {
-                    dealerList = localDataContext.Dealers.Where(x => indDealers.Contains(x.DealerName)).ToList();
+                    dealerList = localDataContext.Dealers.Where(x => indDealers.AsEnumerable().Contains(x.DealerName)).ToList();
                 }
 
                 // Dealers are passed on by name, so the later filter against active dealers

@@ -144,9 +144,9 @@ internal sealed class LauncherSession : IDisposable
     }
 
     /// <summary>The open message box titled "Fail", its text, and a click on one of its buttons.</summary>
-    public static (Form Box, string Text) WaitForMessageBox()
+    public static (Form Box, string Text) WaitForMessageBox(string title = "Fail")
     {
-        var box = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == "Fail" && x.Visible));
+        var box = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == title && x.Visible && x is not Form1));
         // Mono's message box draws its text itself and keeps it in a field.
         var text = box.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
             .Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(box) as string);
