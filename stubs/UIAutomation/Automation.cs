@@ -10,34 +10,22 @@ namespace System.Windows.Automation
     {
         public static readonly AutomationPattern Pattern = new();
 
-        private readonly AutomationElement _element;
-
-        private ValuePattern(AutomationElement element) => _element = element;
-
-        internal static ValuePattern For(AutomationElement element) => new(element);
-
-        public void SetValue(string value) => _element.Value = value;
+        public void SetValue(string value)
+        {
+        }
     }
 
     public class AutomationElement
     {
-        public static AutomationElement RootElement { get; } = new(string.Empty, string.Empty);
+        public static AutomationElement RootElement { get; } = new();
 
-        internal readonly List<AutomationElement> Children = new();
+        public AutomationElementInformation Current => new(string.Empty, string.Empty);
 
-        internal AutomationElement(string name, string className)
-        {
-            Current = new AutomationElementInformation(name, className);
-        }
-
-        public AutomationElementInformation Current { get; }
-
-        internal string Value { get; set; } = string.Empty;
-
+        /// <summary>The desktop itself offers no pattern.</summary>
         public bool TryGetCurrentPattern(AutomationPattern pattern, out object patternObject)
         {
-            patternObject = ValuePattern.For(this);
-            return pattern == ValuePattern.Pattern;
+            patternObject = null!;
+            return false;
         }
 
         public readonly struct AutomationElementInformation
@@ -57,14 +45,8 @@ namespace System.Windows.Automation
     {
         public static readonly TreeWalker RawViewWalker = new();
 
-        public AutomationElement? GetFirstChild(AutomationElement element) => element.Children.FirstOrDefault();
+        public AutomationElement? GetFirstChild(AutomationElement element) => null;
 
-        public AutomationElement? GetNextSibling(AutomationElement element) =>
-            Parent(AutomationElement.RootElement, element) is { } parent
-                ? parent.Children.SkipWhile(x => x != element).Skip(1).FirstOrDefault()
-                : null;
-
-        private static AutomationElement? Parent(AutomationElement node, AutomationElement child) =>
-            node.Children.Contains(child) ? node : node.Children.Select(x => Parent(x, child)).FirstOrDefault(x => x != null);
+        public AutomationElement? GetNextSibling(AutomationElement element) => null;
     }
 }
