@@ -43,10 +43,26 @@ public class ConcepsTests
         using var session = new LauncherSession();
 
         var run = Run(session, BrowserActionNames.LoginConcepsAction, "L3456");
-        var (box, text) = LauncherSession.WaitForMessageBox(string.Empty);
+        // The box is shown from the action's own thread; answer it until the action ends, within a minute.
+        var text = string.Empty;
+        for (var deadline = DateTime.UtcNow.AddSeconds(60); !run.IsCompleted && DateTime.UtcNow < deadline; await Task.Delay(200))
+        {
+            var box = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == string.Empty && x.Visible && x is not Form1);
+            if (box is null)
+                continue;
+            text += LauncherSession.MessageBoxText(box);
+            try
+            {
+                box.Invoke(new Action(() => box.Controls.OfType<Button>().FirstOrDefault()?.PerformClick()));
+            }
+            catch (Exception)
+            {
+                // closed meanwhile
+            }
+        }
         Assert.Contains("Could not parse IDP for Lakeview Lincoln", text);
-        LauncherSession.Click(box, "OK");
 
+        Assert.True(run.IsCompleted);
         var error = await Assert.ThrowsAsync<BrowserActionException>(() => run);
         Assert.Equal("No valid dealer found in IDP settings", error.Message);
     }

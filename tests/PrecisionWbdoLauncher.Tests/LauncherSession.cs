@@ -147,11 +147,13 @@ internal sealed class LauncherSession : IDisposable
     public static (Form Box, string Text) WaitForMessageBox(string title = "Fail")
     {
         var box = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == title && x.Visible && x is not Form1));
-        // Mono's message box draws its text itself and keeps it in a field.
-        var text = box.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
-            .Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(box) as string);
-        return (box, string.Join(" ", text));
+        return (box, MessageBoxText(box));
     }
+
+    /// <summary>Mono's message box draws its text itself and keeps it in a field.</summary>
+    public static string MessageBoxText(Form box) =>
+        string.Join(" ", box.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+            .Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(box) as string));
 
     public static void Click(Form box, string button)
     {
