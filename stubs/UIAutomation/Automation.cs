@@ -1,5 +1,15 @@
 // Stand-in for Windows UI Automation (UIAutomationClient/Types are not in Mono), non-Windows builds
-// only: a plain desktop with no native windows, so lookups of a native dialog find nothing.
+// only. Its desktop is the one the WBDO stand-in server holds (stubs/wbdo): empty, or, while the
+// playback page's Import has the open-file dialog open, one window "Macros" with the dialog's tree
+// under it ("#32770" → "ComboBoxEx32" → "ComboBox" → "Edit"), whose Edit takes a value through
+// ValuePattern. The server's address is UIAUTOMATION_STANDIN_URL, by default this machine's.
+// As Windows' dialog holds the keyboard focus while it is typed into, the stand-in takes the X input
+// focus from every window (back to the pointer root) when a value is handed to it, so the keys the
+// launcher sends to the dialog next (SendKeys) reach none of its own windows.
+using System.Net;
+using System.Runtime.InteropServices;
+using System.Text;
+
 namespace System.Windows.Automation
 {
     public class AutomationPattern
@@ -10,22 +20,40 @@ namespace System.Windows.Automation
     {
         public static readonly AutomationPattern Pattern = new();
 
+        /// <summary>
+        /// Hands the value to the dialog: a folder moves the dialog there; a file name opens that
+        /// file from the dialog's folder and closes the dialog. With no dialog open it goes nowhere.
+        /// </summary>
         public void SetValue(string value)
         {
+            Desktop.Client().UploadString(Desktop.Url, value);
+            Desktop.TakeKeyboardFocus();
         }
     }
 
     public class AutomationElement
     {
-        public static AutomationElement RootElement { get; } = new();
+        /// <summary>The desktop, then each element of the dialog's tree, each the only child of the one before.</summary>
+        private static readonly (string Name, string ClassName)[] Tree =
+        {
+            ("Desktop", "#32769"), ("Macros", "Chrome_WidgetWin_1"), ("Open", "#32770"), ("", "ComboBoxEx32"), ("", "ComboBox"), ("File name:", "Edit")
+        };
 
-        public AutomationElementInformation Current => new(string.Empty, string.Empty);
+        private readonly int _depth;
 
-        /// <summary>The desktop itself offers no pattern.</summary>
+        private AutomationElement(int depth) => _depth = depth;
+
+        public static AutomationElement RootElement { get; } = new(0);
+
+        public AutomationElementInformation Current => new(Tree[_depth].Name, Tree[_depth].ClassName);
+
+        internal AutomationElement? FirstChild => _depth + 1 < Tree.Length && Desktop.IsDialogOpen() ? new(_depth + 1) : null;
+
+        /// <summary>Only the dialog's Edit offers a pattern, ValuePattern.</summary>
         public bool TryGetCurrentPattern(AutomationPattern pattern, out object patternObject)
         {
-            patternObject = null!;
-            return false;
+            patternObject = _depth == Tree.Length - 1 && pattern == ValuePattern.Pattern ? new ValuePattern() : null!;
+            return patternObject != null;
         }
 
         public readonly struct AutomationElementInformation
@@ -45,8 +73,40 @@ namespace System.Windows.Automation
     {
         public static readonly TreeWalker RawViewWalker = new();
 
-        public AutomationElement? GetFirstChild(AutomationElement element) => null;
+        public AutomationElement? GetFirstChild(AutomationElement element) => element.FirstChild;
 
         public AutomationElement? GetNextSibling(AutomationElement element) => null;
+    }
+
+    /// <summary>The stand-in desktop as the WBDO stand-in server holds it.</summary>
+    internal static class Desktop
+    {
+        internal static readonly string Url = Environment.GetEnvironmentVariable("UIAUTOMATION_STANDIN_URL") ?? "http://127.0.0.1:8080/_standin/desktop";
+
+        internal static WebClient Client() => new() { Encoding = Encoding.UTF8 };
+
+        /// <summary>The server answers the open dialog's folder, and nothing while none is open.</summary>
+        internal static bool IsDialogOpen() => Client().DownloadString(Url).Length > 0;
+
+        internal static void TakeKeyboardFocus()
+        {
+            var display = XOpenDisplay(IntPtr.Zero);
+            if (display == IntPtr.Zero)
+                return;
+            XSetInputFocus(display, PointerRoot, RevertToPointerRoot, IntPtr.Zero);
+            XCloseDisplay(display);
+        }
+
+        private static readonly IntPtr PointerRoot = new(1);
+        private const int RevertToPointerRoot = 1;
+
+        [DllImport("libX11")]
+        private static extern IntPtr XOpenDisplay(IntPtr name);
+
+        [DllImport("libX11")]
+        private static extern int XSetInputFocus(IntPtr display, IntPtr focus, int revertTo, IntPtr time);
+
+        [DllImport("libX11")]
+        private static extern int XCloseDisplay(IntPtr display);
     }
 }

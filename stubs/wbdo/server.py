@@ -15,7 +15,10 @@ STS = "https://corp.sts.ford.com/adfs/oauth2/authorize?client_id=wbdo&redirect_u
 FSN = "https://www.wslb2b.ford.com/login.cgi"
 EXPIRING_SOON = {"hilltop"}      # users shown the "password expires soon" page
 MISSING_LINES = {"BRONCO 2DR"}  # wholesale lines the dropdown lacks
-STATE = {"login_page": "sts", "tokens": {}, "sessions": {}, "approvals": []}
+# desktop: the open-file dialog that the playback page's Import opens (its folder, None when closed),
+# the file it last opened and the macros imported from it (see stubs/UIAutomation)
+STATE = {"login_page": "sts", "tokens": {}, "sessions": {}, "approvals": [],
+         "desktop": {"dialog": None, "file": "", "macros": []}}
 LOCK = threading.Lock()
 
 
@@ -136,6 +139,12 @@ class Handler(BaseHTTPRequestHandler):
 
     # --- the 3270 terminal and its playback window ---
     def terminal(self, method, path, params):
+        if path == "/w2h/import":
+            desktop = STATE["desktop"]
+            if method == "POST":
+                desktop.update(dialog=os.path.expanduser("~"), file="", macros=[])
+            return self.send(json.dumps({"open": desktop["dialog"] is not None, "file": desktop["file"], "macros": desktop["macros"]}),
+                             content_type="application/json")
         self.send(page("playback.html" if path.endswith("playback.html") else "terminal.html"))
 
     # --- the support chat page ---
@@ -156,9 +165,28 @@ class Handler(BaseHTTPRequestHandler):
                 return self.send(json.dumps({"majorDimension": "ROWS", "values": list(csv.reader(f))}), content_type="application/json")
         if path == "/_standin/approvals":
             return self.send(json.dumps(STATE["approvals"]), content_type="application/json")
+        if path == "/_standin/desktop":
+            if method == "POST":
+                enter_in_dialog(self.rfile.read(int(self.headers.get("Content-Length") or 0)).decode())
+            return self.send(STATE["desktop"]["dialog"] or "", content_type="text/plain")
         if path == "/_standin/sessions":
             return self.send(json.dumps(list(STATE["sessions"].values())), content_type="application/json")
         self.send("not found", 404, "text/plain")
+
+
+def enter_in_dialog(value):
+    """A folder moves the open dialog there; a file in its folder is opened: its macros are imported
+    and the dialog closes. With no dialog open the value goes nowhere."""
+    desktop = STATE["desktop"]
+    if desktop["dialog"] is None:
+        return
+    path = os.path.join(desktop["dialog"], value)
+    if os.path.isdir(path):
+        desktop["dialog"] = path
+    elif os.path.isfile(path):
+        with open(path) as f:
+            names = [m["name"] for m in json.load(f)["macros"]]
+        desktop.update(dialog=None, file=path, macros=names)
 
 
 def installed_chromium():

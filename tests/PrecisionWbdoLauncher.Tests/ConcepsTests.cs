@@ -19,22 +19,22 @@ public class ConcepsTests
     [Theory]
     [InlineData("F1234|F2345")]
     [InlineData("Bayside Ford|Hilltop Ford")]
-    public async Task LoginConcepsAction_writes_a_login_macro_per_dealer_and_opens_the_terminals_playback_window(string dealers)
+    public async Task LoginConcepsAction_writes_a_login_macro_per_dealer_and_imports_it_in_the_terminals_playback_window(string dealers)
     {
         using var session = new LauncherSession();
         File.Delete(MacroFile);
 
-        // The native file dialog of the import step isn't here: the UI Automation stand-in finds no
-        // window, so the step ends in the action's own failure.
-        var error = await Assert.ThrowsAsync<BrowserActionException>(() => Run(session, BrowserActionNames.LoginConcepsAction, dealers));
+        Assert.True((await Run(session, BrowserActionNames.LoginConcepsAction, dealers)).Success);
 
-        Assert.Equal("Login failed", error.Message);
         var macros = (JArray)JObject.Parse(File.ReadAllText(MacroFile))["macros"]!;
         Assert.Equal(new[] { "T0BAY01", "T0HIL02" }, macros.Select(m => (string)m["steps"]![0]!["value"]!));
         Assert.Equal(new[] { "text", "key", "text", "key" }, macros[0]["steps"]!.Select(s => (string)s["type"]!));
         Assert.Equal("tp-bayside", (string)macros[0]["steps"]![2]!["value"]!);
         var driver = session.Controllers["F1234"].WebDriver;
         Assert.Contains(driver.WindowHandles, handle => driver.SwitchTo().Window(handle).Url.EndsWith("/w2h/playback.html"));
+        var imported = LauncherSession.WaitFor(() => driver.FindElements(By.CssSelector("#macros li")).Select(x => x.Text).ToArray() is { Length: > 0 } names ? names : null);
+        Assert.Equal(new[] { "F1234 Bayside Ford", "F2345 Hilltop Ford" }, imported);
+        Assert.Equal("Imported from " + MacroFile, driver.FindElement(By.Id("status")).Text);
     }
 
     [Fact]
