@@ -14,6 +14,7 @@ internal sealed class LauncherSession : IDisposable
 {
     private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
     private readonly ManualResetEventSlim _mainDone;
+    private Exception? _mainFailure;
     public readonly string DatabaseDirectory = Path.Combine(Path.GetTempPath(), "wbdo-tests-" + Guid.NewGuid().ToString("N"));
     public string DatabaseFile => Path.Combine(DatabaseDirectory, "Precision_App_Config.db");
     public Form Form { get; private set; } = null!;
@@ -29,10 +30,15 @@ internal sealed class LauncherSession : IDisposable
         Environment.SetEnvironmentVariable("Chrome__DriverListingUrl", "http://127.0.0.1:8080/chrome-for-testing/known-good-versions-with-downloads.json");
         var earlier = Application.OpenForms.Cast<Form>().ToArray();
         _mainDone = StartMain();
-        Form = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x is Form1 && !earlier.Contains(x)));
+        Form = WaitFor(() => MainRuns ? Application.OpenForms.Cast<Form>().FirstOrDefault(x => x is Form1 && !earlier.Contains(x)) : null);
+        // Mono runs the form's Load while it creates the window, and until then Invoke runs on the
+        // calling thread: the dealers count once Load has returned and Invoke goes to the launcher's.
         if (waitForDealers)
-            WaitFor(() => Ui(() => Dealers.Count > 0 && Dealers[0] is Dealer));
+            WaitFor(() => MainRuns && Form.InvokeRequired && Ui(() => Dealers.Count > 0 && Dealers[0] is Dealer));
     }
+
+    /// <summary>Fails the session with what Main threw, once it has.</summary>
+    private bool MainRuns => _mainFailure is null ? true : throw new Xunit.Sdk.XunitException("The launcher's Main ended with " + _mainFailure);
 
     /// <summary>The program's entry point, which waits for the async Main to end.</summary>
     public static void RunMain() => typeof(Form1).Assembly.EntryPoint!.Invoke(null, new object[] { Array.Empty<string>() });
@@ -40,8 +46,9 @@ internal sealed class LauncherSession : IDisposable
     /// <summary>
     /// Runs Main on a new STA thread. Mono's WinForms context posts await continuations to the first
     /// thread that ever ran a message loop, so each session's thread gets a context of its own.
+    /// What Main throws is kept, so the session fails with it rather than waiting for a window.
     /// </summary>
-    private static ManualResetEventSlim StartMain()
+    private ManualResetEventSlim StartMain()
     {
         var done = new ManualResetEventSlim();
         var thread = new Thread(() =>
@@ -53,6 +60,10 @@ internal sealed class LauncherSession : IDisposable
                 pump.CreateControl();
                 SynchronizationContext.SetSynchronizationContext(new ThreadContext(pump));
                 RunMain();
+            }
+            catch (Exception ex)
+            {
+                _mainFailure = ex is TargetInvocationException { InnerException: { } inner } ? inner : ex;
             }
             finally
             {
