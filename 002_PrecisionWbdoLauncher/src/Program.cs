@@ -20,7 +20,7 @@ public class NoBorderToolStripRenderer : ToolStripProfessionalRenderer
 internal static partial class Program
 {
     [STAThread]
-    static async Task Main(string[] args)
+    static void Main(string[] args)
     {
         // The DealerCode token only has a value when a log call runs inside a LogContext that
         // pushed it; otherwise it renders empty.

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Hosting;
 
@@ -20,6 +21,8 @@ public class LauncherWindowTests
         // Riverside stands under F5678 and L5678: the lowest division code's row is the one kept.
         Assert.Equal("F5678", session.Ui(() => session.Dealers.OfType<Dealer>().Single(x => x.DealerID == 5).DealerCode));
         Assert.NotEmpty(Directory.GetFiles(Chrome.GetAppDataDirectory(), "log*.txt"));
+        // The thread that Windows starts the program on is an STA thread only if the entry point says so.
+        Assert.NotNull(typeof(Form1).Assembly.EntryPoint!.GetCustomAttribute<STAThreadAttribute>());
     }
 
     [Fact]
