@@ -22,7 +22,8 @@ public sealed class WbdoControllerFactory : IDisposable
 { 
     private readonly IServiceProvider _serviceProvider;
     private readonly ILogger log;
-    private readonly Dictionary<string, WbdoController> _wbdoControllers = new();
+    // The timer reads it on a thread-pool thread while requests add and remove controllers.
+    private readonly IDictionary<string, WbdoController> _wbdoControllers = new ConcurrentDictionary<string, WbdoController>();
     private readonly Dictionary<string, Type> _actionTypes;
     private readonly Timer timer;
     private readonly ChromeWindowLocation windowLocation;
@@ -107,9 +108,19 @@ public sealed class WbdoControllerFactory : IDisposable
             CloseControllers();
             _wbdoControllers[dealerCode] = controller;
             var chromeUpdater = _serviceProvider.GetRequiredService<ChromeUpdater>();
-            await chromeUpdater.Update();
-            await controller.OpenWbdoSessionAsync();
-            await LoginAction.LoginAsync(controller.WebDriver, dealerCode, userName, password);
+            try
+            {
+                await chromeUpdater.Update();
+                await controller.OpenWbdoSessionAsync();
+                await LoginAction.LoginAsync(controller.WebDriver, dealerCode, userName, password);
+            }
+            catch (Exception)
+            {
+                // As above: a browser that isn't logged in is not kept for the next request.
+                _wbdoControllers.Remove(dealerCode);
+                controller.Dispose();
+                throw;
+            }
         }
         return controller;
     }
@@ -221,7 +232,16 @@ public sealed class WbdoControllerFactory : IDisposable
         // The last active browser wins, so with several windows open the saved position follows
         // whichever one is enumerated last.
         var active = _wbdoControllers.Values.Where(x => x.IsChromeActive()).LastOrDefault()?.WebDriver;
-        var previous = active is null ? null : Chrome.GetWindowPosition(active);
+        ChromeWindowLocation? previous;
+        try
+        {
+            previous = active is null ? null : Chrome.GetWindowPosition(active);
+        }
+        catch (WebDriverException)
+        {
+            // The window was closed while it was read; an exception here would end the process.
+            return;
+        }
         // A save is made only when the position has changed, so an unmoved window causes no
         // writes.
         if (previous is not null && previous.Equals(windowLocation) is false)

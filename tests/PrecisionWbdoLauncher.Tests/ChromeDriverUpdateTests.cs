@@ -28,6 +28,18 @@ public class ChromeDriverUpdateTests
     }
 
     [Fact]
+    public async Task A_login_that_fails_after_the_update_leaves_no_browser_for_the_next_request()
+    {
+        using var session = new LauncherSession();
+        File.Delete(Path.Combine(Chrome.GetDriverDirectory(), Chrome.DriverFileName));
+        session.Execute("UPDATE Dealer SET Password = 'not-the-site-password' WHERE UserName = 'bayside'");
+
+        await Assert.ThrowsAsync<BrowserActionException>(() => session.Factory.PerformActions(new BrowserActions { DealerCode = "F1234" }));
+
+        Assert.Empty(session.Controllers);
+    }
+
+    [Fact]
     public void The_driver_of_the_installed_version_is_chosen_for_this_platform_else_the_newest_of_its_build()
     {
         Models.Version Listed(string version) => new()

@@ -40,7 +40,7 @@ internal sealed class LauncherSession : IDisposable
     /// <summary>Fails the session with what Main threw, once it has.</summary>
     private bool MainRuns => _mainFailure is null ? true : throw new Xunit.Sdk.XunitException("The launcher's Main ended with " + _mainFailure);
 
-    /// <summary>The program's entry point, which waits for the async Main to end.</summary>
+    /// <summary>The program's entry point.</summary>
     public static void RunMain() => typeof(Form1).Assembly.EntryPoint!.Invoke(null, new object[] { Array.Empty<string>() });
 
     /// <summary>
@@ -98,8 +98,8 @@ internal sealed class LauncherSession : IDisposable
     public WbdoControllerFactory Factory => Field<WbdoControllerFactory>("_controllerFactory");
 
     /// <summary>The factory's controllers, read without TryGetController's clean-up.</summary>
-    public Dictionary<string, WbdoController> Controllers =>
-        (Dictionary<string, WbdoController>)typeof(WbdoControllerFactory).GetField("_wbdoControllers", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(Factory)!;
+    public IDictionary<string, WbdoController> Controllers =>
+        (IDictionary<string, WbdoController>)typeof(WbdoControllerFactory).GetField("_wbdoControllers", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(Factory)!;
 
     /// <summary>Selects the dealer in the list and double-clicks it, as the user does.</summary>
     public void DoubleClickDealer(string dealerName)
