@@ -9,7 +9,7 @@ namespace Precision.WbdoLauncher;
 internal class LoginAction
 {
     private readonly ILogger log;
-    private const string WBDO_LOGIN_PATH = "corp.sts.ford.com";
+    private const string WBDO_LOGIN_PATH = "https://corp.sts.ford.com";
     private const int WBDO_SLEEP_TIME = 500;
 
     private readonly IWebDriver _webDriver;
@@ -151,9 +151,12 @@ internal class LoginAction
                 var error = _webDriver.FindElement(By.CssSelector(".clsloginerror"));
                 log.Error("Login failed: {reason}", error.Text);
 
-                // If neither the continue link nor a login error is present, the timeout is
-                // ignored and dealer activation still runs.
                 throw new BrowserActionException("Login failed: " + error.Text);
+            }
+            // Only the password change screen goes on to dealer activation without the landing page.
+            else if (!_webDriver.Url.Contains("changepassword.ford.com"))
+            {
+                throw new BrowserActionException("Login failed: the WBDO landing page did not appear");
             }
         }
     }
@@ -187,6 +190,10 @@ internal class LoginAction
             if (_webDriver.Url.Contains("changepassword.ford.com")) // Canada
             {
                 log.Information("On pw change screen. Abandoning further login/navigation");
+            }
+            else
+            {
+                throw;
             }
         }
     }

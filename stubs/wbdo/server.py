@@ -117,9 +117,11 @@ class Handler(BaseHTTPRequestHandler):
             sid = secrets.token_hex(8)
             STATE["sessions"][sid] = {"user": user, "active": sales_codes(user)[0]}
             return self.redirect(WBDO, [("Set-Cookie", "wbdo=%s; Path=/" % sid)])
+        if path == "/maintenance":  # no login page: where WBDO sends its visitors while it is down
+            return self.send("<!doctype html><title>WBDO</title><p>WBDO is down for maintenance.</p>")
         session = self.session()
         if session is None:
-            return self.redirect(STS if STATE["login_page"] == "sts" else FSN)
+            return self.redirect({"sts": STS, "fsn": FSN}.get(STATE["login_page"], WBDO + "maintenance"))
         if path == "/wholesale":
             lines = "".join("<li>%s</li>" % r[0] for r in query("SELECT DISTINCT WholesaleVehicleName FROM Vehicle_OTD ORDER BY 1")
                             if r[0] not in MISSING_LINES)

@@ -75,17 +75,23 @@ public class WbdoLoginTests
     }
 
     [Theory]
-    [InlineData("F2345", "sts")] // the "password expires soon" page is continued
-    [InlineData("F1234", "fsn")] // the FSN login page
-    public async Task Login_goes_through_the_page_the_site_shows(string dealerCode, string loginPage)
+    [InlineData("F2345", "sts", null)] // the "password expires soon" page is continued
+    [InlineData("F1234", "fsn", null)] // the FSN login page
+    [InlineData("F1234", "maintenance", "Login failed: the WBDO landing page did not appear")] // no login page
+    public async Task Login_goes_through_the_page_the_site_shows_and_fails_when_no_landing_page_follows(string dealerCode, string loginPage, string? error)
     {
         using var client = new System.Net.WebClient();
         client.DownloadString("http://127.0.0.1:8080/_standin/login-page?kind=" + loginPage);
         try
         {
             using var session = new LauncherSession();
-            await Launch(session, dealerCode);
-            LoggedIn(session, dealerCode);
+            if (error is null)
+            {
+                await Launch(session, dealerCode);
+                LoggedIn(session, dealerCode);
+            }
+            else
+                Assert.Equal(error, (await Assert.ThrowsAsync<BrowserActionException>(() => Launch(session, dealerCode))).Message);
         }
         finally
         {
