@@ -19,10 +19,11 @@ namespace Precision.WbdoLauncher
             _options = options;
         }
 
-        public void PerformAction(IWebDriver driver, string arguments)
+        public string PerformAction(IWebDriver driver, string arguments)
         {
             
             NavigateToVehicle(driver, arguments);
+            return string.Empty;
         }
 
 

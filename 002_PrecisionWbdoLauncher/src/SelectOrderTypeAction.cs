@@ -16,7 +16,7 @@ namespace Precision.WbdoLauncher
             log = Log.ForContext<SelectOrderTypeAction>();
         }
 
-        public void PerformAction(IWebDriver driver, string arguments)
+        public string PerformAction(IWebDriver driver, string arguments)
         {
             driver.SelectTab(WBDO_TAB);
             log.Information("SelectOrderType:{orderType}", arguments);
@@ -32,6 +32,7 @@ namespace Precision.WbdoLauncher
                 // throws.
                 log.Warning("Could not find order type:{orderType}", arguments);
             }
+            return string.Empty;
         }
     }
 }
