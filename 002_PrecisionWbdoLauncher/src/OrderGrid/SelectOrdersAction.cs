@@ -21,8 +21,8 @@ internal class SelectOrdersAction : IBrowserAction
     {
         try
         {
-            // Every exception, including this one, is wrapped by the catch below into a
-            // non-recoverable BrowserActionException.
+            // Every exception, including this one, is wrapped by the catch below, which keeps a
+            // BrowserActionException's NotifyUser.
             if (arguments.IsNullOrEmpty())
             {
                 throw new BrowserActionException(
@@ -43,7 +43,7 @@ internal class SelectOrdersAction : IBrowserAction
             throw new BrowserActionException(
                 "Failed to select orders",
                 ex,
-                false,
+                ex is BrowserActionException { NotifyUser: true },
                 nameof(PerformAction)
             );
         }
