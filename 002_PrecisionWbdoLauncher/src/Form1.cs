@@ -117,7 +117,8 @@ namespace Precision.WbdoLauncher
 
         private async void Form1_Load(object sender, EventArgs e)
         {
-            lblVersion.Text = $"ver {Assembly.GetEntryAssembly()?.GetName().Version?.ToString().TrimEnd('0').TrimEnd('.')}";
+            var version = Assembly.GetEntryAssembly()?.GetName().Version;
+            lblVersion.Text = $"ver {version?.ToString(version.Revision == 0 ? 3 : 4)}";
 
             PrecisionAutoUpdaterService.StartAutoUpdater();
 
@@ -388,7 +389,7 @@ namespace Precision.WbdoLauncher
             #region Exceptions
             catch (BrowserActionException bex)
             {
-                log.Error("LaunchWbdoAndLogin failed", bex.GetErrorMessages());
+                log.Error(bex, "LaunchWbdoAndLogin failed");
                 // The failure is always logged, but a message box appears only when the exception
                 // asks for one.
                 if (bex.NotifyUser)

@@ -74,8 +74,8 @@ public class RemoteListener : BackgroundService
             using StreamReader reader = new(pipeServer);
             // The client has three seconds to send one line; the log message below says one second
             // but the timeout is three.
-            CancellationToken cancellationToken = new CancellationTokenSource(TimeSpan.FromSeconds(3)).Token;
-            string? message = await reader.ReadLineAsync().WaitAsync(cancellationToken);
+            using CancellationTokenSource cancellation = new(TimeSpan.FromSeconds(3));
+            string? message = await reader.ReadLineAsync().WaitAsync(cancellation.Token);
 
             if (message.IsNullOrEmpty())
             {

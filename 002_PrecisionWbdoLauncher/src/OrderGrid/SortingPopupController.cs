@@ -143,9 +143,7 @@ public class SortingPopupController
     log.Information("Clicked OK button to apply filter");
 
     WebDriverWait wait = new(driver, TimeSpan.FromSeconds(DEFAULT_WAIT_SECONDS));
-    // Waits for an element with id "panel", not "sortingPanel"; if that id is never present the
-    // condition is met at once.
-    _ = wait.Until(ExpectedConditions.InvisibilityOfElementLocated(By.Id("panel")));
+    _ = wait.Until(ExpectedConditions.InvisibilityOfElementLocated(By.Id("sortingPanel")));
     log.Information("Filter applied successfully, sorting panel closed");
     return this;
   }
