@@ -10,6 +10,7 @@ internal class LoginAction
 {
     private readonly ILogger log;
     private const string WBDO_LOGIN_PATH = "https://corp.sts.ford.com";
+    private const string PASSWORD_CHANGE_HOST = "changepassword.ford.com";
     private const int WBDO_SLEEP_TIME = 500;
 
     private readonly IWebDriver _webDriver;
@@ -154,7 +155,7 @@ internal class LoginAction
                 throw new BrowserActionException("Login failed: " + error.Text);
             }
             // Only the password change screen goes on to dealer activation without the landing page.
-            else if (!_webDriver.Url.Contains("changepassword.ford.com"))
+            else if (!_webDriver.Url.Contains(PASSWORD_CHANGE_HOST))
             {
                 throw new BrowserActionException("Login failed: the WBDO landing page did not appear");
             }
@@ -187,7 +188,7 @@ internal class LoginAction
         catch (Exception)
         {
             // assuming its the password reset screen
-            if (_webDriver.Url.Contains("changepassword.ford.com")) // Canada
+            if (_webDriver.Url.Contains(PASSWORD_CHANGE_HOST)) // Canada
             {
                 log.Information("On pw change screen. Abandoning further login/navigation");
             }
