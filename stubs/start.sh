@@ -5,7 +5,7 @@ set -e
 here=$(cd "$(dirname "$0")" && pwd)
 dir=${SQLSERVER_STANDIN_DIR:-${XDG_DATA_HOME:-$HOME/.local/share}/SqlServerStandIn}
 python3 "$here/SqlServer/build-db.py" "$dir/Precision_App_Config.db" \
-    "$here/../002_PrecisionWbdoLauncher/src/Data/schema.sql" "$here/SqlServer/sample-data.sql"
+    "$here/../PrecisionWbdoLauncher/src/Data/schema.sql" "$here/SqlServer/sample-data.sql"
 echo "SQL Server stand-in database: $dir/Precision_App_Config.db"
 bash "$here/stop.sh"
 SQLSERVER_STANDIN_DIR=$dir nohup python3 "$here/wbdo/server.py" > "${TMPDIR:-/tmp}/wbdo-standin.log" 2>&1 &

@@ -90,7 +90,7 @@ internal sealed class LauncherSession : IDisposable
 
     public void BuildDatabase()
     {
-        var files = new[] { "002_PrecisionWbdoLauncher/src/Data/schema.sql", "stubs/SqlServer/sample-data.sql" };
+        var files = new[] { "PrecisionWbdoLauncher/src/Data/schema.sql", "stubs/SqlServer/sample-data.sql" };
         foreach (var batch in files.SelectMany(f => File.ReadAllText(Path.Combine(Root, f)).Split(new[] { "\nGO" }, StringSplitOptions.None)))
             Execute(batch);
     }
