@@ -1,7 +1,7 @@
 using OpenQA.Selenium;
 using Serilog;
 
-namespace Precision.WbdoLauncher.Whoelesale;
+namespace Precision.WbdoLauncher.Wholesale;
 
 /// <summary>
 /// Enters commitment (and, when needed, demand) figures for each feature code on the wholesale

@@ -5,7 +5,7 @@ using Precision.WbdoLauncher.Data;
 using Serilog;
 using SeleniumExtras.WaitHelpers;
 
-namespace Precision.WbdoLauncher.Whoelesale;
+namespace Precision.WbdoLauncher.Wholesale;
 using Wholesale = Precision.WbdoLauncher.Wholesale.Helpers;
 
 /// <summary>
