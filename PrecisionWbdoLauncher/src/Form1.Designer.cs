@@ -32,12 +32,12 @@ namespace Precision.WbdoLauncher
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form1));
             lbDealers = new ListBox();
             panelTitleBar = new ToolStrip();
-            toolStripDropDownButton1 = new ToolStripDropDownButton();
+            tsMenu = new ToolStripDropDownButton();
             lblVersion = new ToolStripLabel();
             toolStripSeparator1 = new ToolStripSeparator();
-            toolStripMenuItem2 = new ToolStripMenuItem();
+            showLogsToolStripMenuItem = new ToolStripMenuItem();
             quitToolStripMenuItem = new ToolStripMenuItem();
-            toolStripLabel2 = new ToolStripLabel();
+            lblTitle = new ToolStripLabel();
             tsCloseOnChange = new ToolStripButton();
             tsMin = new ToolStripButton();
             notify = new NotifyIcon(components);
@@ -46,11 +46,11 @@ namespace Precision.WbdoLauncher
             miniToolStrip = new MenuStrip();
             tbSearch = new TextBox();
             btnRefresh = new Button();
-            panel1 = new Panel();
+            panelSearch = new Panel();
             timer1 = new System.Windows.Forms.Timer(components);
             panelTitleBar.SuspendLayout();
             contextMenuStrip.SuspendLayout();
-            panel1.SuspendLayout();
+            panelSearch.SuspendLayout();
             SuspendLayout();
             // 
             // lbDealers
@@ -73,7 +73,7 @@ namespace Precision.WbdoLauncher
             panelTitleBar.BackColor = SystemColors.ActiveCaption;
             panelTitleBar.CanOverflow = false;
             panelTitleBar.GripStyle = ToolStripGripStyle.Hidden;
-            panelTitleBar.Items.AddRange(new ToolStripItem[] { toolStripDropDownButton1, toolStripLabel2, tsCloseOnChange, tsMin });
+            panelTitleBar.Items.AddRange(new ToolStripItem[] { tsMenu, lblTitle, tsCloseOnChange, tsMin });
             panelTitleBar.Location = new Point(5, 5);
             panelTitleBar.Name = "panelTitleBar";
             panelTitleBar.Padding = new Padding(0);
@@ -84,19 +84,19 @@ namespace Precision.WbdoLauncher
             panelTitleBar.MouseMove += panelTitleBar_MouseMove;
             panelTitleBar.MouseUp += panelTitleBar_MouseUp;
             // 
-            // toolStripDropDownButton1
+            // tsMenu
             // 
-            toolStripDropDownButton1.AutoSize = false;
-            toolStripDropDownButton1.AutoToolTip = false;
-            toolStripDropDownButton1.DisplayStyle = ToolStripItemDisplayStyle.Image;
-            toolStripDropDownButton1.DropDownItems.AddRange(new ToolStripItem[] { lblVersion, toolStripSeparator1, toolStripMenuItem2, quitToolStripMenuItem });
-            toolStripDropDownButton1.Image = Properties.Resources.WbdoLoginLogo32;
-            toolStripDropDownButton1.ImageAlign = ContentAlignment.MiddleRight;
-            toolStripDropDownButton1.ImageScaling = ToolStripItemImageScaling.None;
-            toolStripDropDownButton1.ImageTransparentColor = Color.White;
-            toolStripDropDownButton1.Name = "toolStripDropDownButton1";
-            toolStripDropDownButton1.ShowDropDownArrow = false;
-            toolStripDropDownButton1.Size = new Size(45, 36);
+            tsMenu.AutoSize = false;
+            tsMenu.AutoToolTip = false;
+            tsMenu.DisplayStyle = ToolStripItemDisplayStyle.Image;
+            tsMenu.DropDownItems.AddRange(new ToolStripItem[] { lblVersion, toolStripSeparator1, showLogsToolStripMenuItem, quitToolStripMenuItem });
+            tsMenu.Image = Properties.Resources.WbdoLoginLogo32;
+            tsMenu.ImageAlign = ContentAlignment.MiddleRight;
+            tsMenu.ImageScaling = ToolStripItemImageScaling.None;
+            tsMenu.ImageTransparentColor = Color.White;
+            tsMenu.Name = "tsMenu";
+            tsMenu.ShowDropDownArrow = false;
+            tsMenu.Size = new Size(45, 36);
             // 
             // lblVersion
             // 
@@ -110,12 +110,12 @@ namespace Precision.WbdoLauncher
             toolStripSeparator1.Name = "toolStripSeparator1";
             toolStripSeparator1.Size = new Size(128, 6);
             // 
-            // toolStripMenuItem2
+            // showLogsToolStripMenuItem
             // 
-            toolStripMenuItem2.Name = "toolStripMenuItem2";
-            toolStripMenuItem2.Size = new Size(131, 22);
-            toolStripMenuItem2.Text = "Show Logs";
-            toolStripMenuItem2.Click += toolStripMenuItem2_Click;
+            showLogsToolStripMenuItem.Name = "showLogsToolStripMenuItem";
+            showLogsToolStripMenuItem.Size = new Size(131, 22);
+            showLogsToolStripMenuItem.Text = "Show Logs";
+            showLogsToolStripMenuItem.Click += showLogsToolStripMenuItem_Click;
             // 
             // quitToolStripMenuItem
             // 
@@ -124,14 +124,14 @@ namespace Precision.WbdoLauncher
             quitToolStripMenuItem.Text = "Quit";
             quitToolStripMenuItem.Click += quitToolStripMenuItem_Click;
             // 
-            // toolStripLabel2
+            // lblTitle
             // 
-            toolStripLabel2.Name = "toolStripLabel2";
-            toolStripLabel2.Size = new Size(91, 36);
-            toolStripLabel2.Text = AppTextName;
-            toolStripLabel2.MouseDown += panelTitleBar_MouseDown;
-            toolStripLabel2.MouseMove += panelTitleBar_MouseMove;
-            toolStripLabel2.MouseUp += panelTitleBar_MouseUp;
+            lblTitle.Name = "lblTitle";
+            lblTitle.Size = new Size(91, 36);
+            lblTitle.Text = AppTextName;
+            lblTitle.MouseDown += panelTitleBar_MouseDown;
+            lblTitle.MouseMove += panelTitleBar_MouseMove;
+            lblTitle.MouseUp += panelTitleBar_MouseUp;
             // 
             // tsCloseOnChange
             // 
@@ -221,16 +221,16 @@ namespace Precision.WbdoLauncher
             btnRefresh.UseVisualStyleBackColor = true;
             btnRefresh.Click += btnRefresh_Click;
             // 
-            // panel1
+            // panelSearch
             // 
-            panel1.Controls.Add(tbSearch);
-            panel1.Controls.Add(btnRefresh);
-            panel1.Dock = DockStyle.Top;
-            panel1.Location = new Point(5, 44);
-            panel1.Margin = new Padding(0);
-            panel1.Name = "panel1";
-            panel1.Size = new Size(240, 25);
-            panel1.TabIndex = 3;
+            panelSearch.Controls.Add(tbSearch);
+            panelSearch.Controls.Add(btnRefresh);
+            panelSearch.Dock = DockStyle.Top;
+            panelSearch.Location = new Point(5, 44);
+            panelSearch.Margin = new Padding(0);
+            panelSearch.Name = "panelSearch";
+            panelSearch.Size = new Size(240, 25);
+            panelSearch.TabIndex = 3;
             // 
             // Form1
             // 
@@ -240,7 +240,7 @@ namespace Precision.WbdoLauncher
             ClientSize = new Size(250, 729);
             ControlBox = false;
             Controls.Add(lbDealers);
-            Controls.Add(panel1);
+            Controls.Add(panelSearch);
             Controls.Add(panelTitleBar);
             FormBorderStyle = FormBorderStyle.None;
             Icon = (Icon)resources.GetObject("$this.Icon");
@@ -255,8 +255,8 @@ namespace Precision.WbdoLauncher
             panelTitleBar.ResumeLayout(false);
             panelTitleBar.PerformLayout();
             contextMenuStrip.ResumeLayout(false);
-            panel1.ResumeLayout(false);
-            panel1.PerformLayout();
+            panelSearch.ResumeLayout(false);
+            panelSearch.PerformLayout();
             ResumeLayout(false);
             PerformLayout();
         }
@@ -273,14 +273,14 @@ namespace Precision.WbdoLauncher
         private ToolStripMenuItem exitToolStripMenuItem;
         private MenuStrip miniToolStrip;
         private ToolStripMenuItem toolStripMenuItem1;
-        private ToolStripLabel toolStripLabel2;
+        private ToolStripLabel lblTitle;
         private TextBox tbSearch;
-        private Panel panel1;
+        private Panel panelSearch;
         private Button btnRefresh;
-        private ToolStripDropDownButton toolStripDropDownButton1;
+        private ToolStripDropDownButton tsMenu;
         private ToolStripLabel lblVersion;
         private ToolStripSeparator toolStripSeparator1;
-        private ToolStripMenuItem toolStripMenuItem2;
+        private ToolStripMenuItem showLogsToolStripMenuItem;
         private ToolStripMenuItem quitToolStripMenuItem;
         private System.Windows.Forms.Timer timer1;
     }

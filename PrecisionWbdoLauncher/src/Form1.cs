@@ -71,7 +71,7 @@ namespace Precision.WbdoLauncher
 
             tbSearch.SizeChanged += (s, e) => PositionClearButton();
             btnRefresh.KeyDown += ButtonKeyDown;
-            toolStripDropDownButton1.AutoToolTip = false;
+            tsMenu.AutoToolTip = false;
             panelTitleBar.Renderer = new NoBorderToolStripRenderer();
 
             Text = AppTextName;
@@ -284,7 +284,7 @@ namespace Precision.WbdoLauncher
         }
 
 
-        private void toolStripMenuItem2_Click(object? sender, EventArgs e)
+        private void showLogsToolStripMenuItem_Click(object? sender, EventArgs e)
         {
             Process.Start("explorer.exe", Chrome.GetAppDataDirectory());
         }

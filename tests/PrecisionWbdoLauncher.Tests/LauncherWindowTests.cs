@@ -138,7 +138,7 @@ public class LauncherWindowTests
         Environment.SetEnvironmentVariable("EXPLORER_STANDIN_LOG", record);
         using var session = new LauncherSession();
 
-        session.Ui(() => session.Field<ToolStripMenuItem>("toolStripMenuItem2").PerformClick());
+        session.Ui(() => session.Field<ToolStripMenuItem>("showLogsToolStripMenuItem").PerformClick());
 
         LauncherSession.WaitFor(() => File.ReadAllText(record).Contains(Chrome.GetAppDataDirectory()));
     }
