@@ -101,8 +101,8 @@ namespace Precision.WbdoLauncher
             import.Click();
 
 
-            AutomationElement macroDesktop1 = null;
-            AutomationElement macrodeskop = null;
+            AutomationElement fileDialog = null;
+            AutomationElement macrosWindow = null;
             AutomationElement comboboxex = null;
             AutomationElement combobox = null;
             AutomationElement saveAsEditBox = null;
@@ -110,65 +110,65 @@ namespace Precision.WbdoLauncher
 
             // Each lookup below tries up to ten times, SleepTime apart, roughly five seconds at
             // 500 ms; failures are swallowed and the element stays null.
-            int Times1 = 1;
+            int windowTries = 1;
             do
             {
                 try
                 {
                     // First throws when no top-level window has "Macros" in its name, which the
                     // catch treats as another retry.
-                    macrodeskop = AllChildren(AutomationElement.RootElement).First(x => x.Current.Name.Contains("Macros"));
-                    if (macrodeskop != null)
+                    macrosWindow = AllChildren(AutomationElement.RootElement).First(x => x.Current.Name.Contains("Macros"));
+                    if (macrosWindow != null)
                         break;
-                    Times1++;
+                    windowTries++;
                     System.Threading.Thread.Sleep(SleepTime);
                 }
                 catch (Exception ex)
                 {
-                    Times1++;
+                    windowTries++;
                     System.Threading.Thread.Sleep(SleepTime);
                 }
-            } while (macrodeskop == null && Times1 < 11);
+            } while (macrosWindow == null && windowTries < 11);
 
-            int m = 1;
+            int dialogTries = 1;
             do
             {
                 try
                 {
                     // "#32770" is the Windows dialog class; Single throws on none or several
                     // matches, which also counts as a retry.
-                    macroDesktop1 = AllChildren(macrodeskop).Single(x => x.Current.ClassName == "#32770");
-                    if (macroDesktop1 != null)
+                    fileDialog = AllChildren(macrosWindow).Single(x => x.Current.ClassName == "#32770");
+                    if (fileDialog != null)
                         break;
-                    m++;
+                    dialogTries++;
                     System.Threading.Thread.Sleep(SleepTime);
                 }
                 catch (Exception ex)
                 {
-                    m++;
+                    dialogTries++;
                     System.Threading.Thread.Sleep(SleepTime);
                 }
-            } while (macroDesktop1 == null && m < 11);
+            } while (fileDialog == null && dialogTries < 11);
 
-            int z1 = 1;
+            int comboBoxExTries = 1;
             do
             {
                 try
                 {
-                    comboboxex = AllChildren(macroDesktop1).Single(x => x.Current.ClassName == "ComboBoxEx32");
+                    comboboxex = AllChildren(fileDialog).Single(x => x.Current.ClassName == "ComboBoxEx32");
                     if (comboboxex != null)
                         break;
-                    z1++;
+                    comboBoxExTries++;
                     System.Threading.Thread.Sleep(SleepTime);
                 }
                 catch (Exception ex)
                 {
-                    z1++;
+                    comboBoxExTries++;
                     System.Threading.Thread.Sleep(SleepTime);
                 }
-            } while (comboboxex == null && z1 < 11);
+            } while (comboboxex == null && comboBoxExTries < 11);
 
-            int z2 = 1;
+            int comboBoxTries = 1;
             do
             {
                 try
@@ -176,17 +176,17 @@ namespace Precision.WbdoLauncher
                     combobox = AllChildren(comboboxex).Single(x => x.Current.ClassName == "ComboBox");
                     if (combobox != null)
                         break;
-                    z2++;
+                    comboBoxTries++;
                     System.Threading.Thread.Sleep(SleepTime);
                 }
                 catch (Exception ex)
                 {
-                    z2++;
+                    comboBoxTries++;
                     System.Threading.Thread.Sleep(SleepTime);
                 }
-            } while (combobox == null && z2 < 11);
+            } while (combobox == null && comboBoxTries < 11);
 
-            int z3 = 1;
+            int editBoxTries = 1;
             do
             {
                 try
@@ -194,15 +194,15 @@ namespace Precision.WbdoLauncher
                     saveAsEditBox = AllChildren(combobox).Single(x => x.Current.ClassName == "Edit");
                     if (saveAsEditBox != null)
                         break;
-                    z3++;
+                    editBoxTries++;
                     System.Threading.Thread.Sleep(SleepTime);
                 }
                 catch (Exception ex)
                 {
-                    z3++;
+                    editBoxTries++;
                     System.Threading.Thread.Sleep(SleepTime);
                 }
-            } while (saveAsEditBox == null && z3 < 11);
+            } while (saveAsEditBox == null && editBoxTries < 11);
 
             // The folder path is entered first so the dialog moves there, then the file name alone
             // is entered to select the file.

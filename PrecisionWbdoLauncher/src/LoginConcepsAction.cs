@@ -77,9 +77,9 @@ namespace Precision.WbdoLauncher
 
                 // Dealers are passed on by name, so the later filter against active dealers
                 // matches by name even when the caller supplied codes.
-                var testStrings = dealerList.Select(x => x.DealerName).ToArray();
+                var dealerNames = dealerList.Select(x => x.DealerName).ToArray();
 
-                ParseAndSetIDPValues(testStrings, out var dealerAndParsedIdp);
+                ParseAndSetIDPValues(dealerNames, out var dealerAndParsedIdp);
                 CreateAndSaveMacros(dealerAndParsedIdp);
 
                 // Only the first dealer carrying both a ConcID and a ConcPW entry is handed to the

@@ -35,10 +35,10 @@ namespace Precision.WbdoLauncher
                 // A fresh context per call, disposed when the method returns, so no tracked state
                 // carries over between runs.
                 using var dataContext = new LocalDataContext(_options);
-                var modelLineIds = dataContext.GetModelLineIDs(vehicleName, out string dieType);
-                // Runs before the dropdown is opened, so any division switch for the die type
+                var modelLineIds = dataContext.GetModelLineIDs(vehicleName, out string brand);
+                // Runs before the dropdown is opened, so any division switch for the brand
                 // happens first.
-                driver.IfCanadaNavigateToDivision(dieType);
+                driver.IfCanadaNavigateToDivision(brand);
                 driver.FindElement(By.CssSelector("div[id='vehicleLineId']")).Click();
                 // The first id that exists as a list item wins; order of the returned ids decides
                 // which line is picked.

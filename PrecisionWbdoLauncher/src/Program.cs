@@ -95,7 +95,7 @@ internal static partial class Program
             .AddTransient<WbdoController>()
             .AddTransient<ChromeUpdater>()
             .AddHttpClient()
-            .AddSingleton(_ => new WbdoControllerFactory(_, actionTypes, chromePosition))
+            .AddSingleton(provider => new WbdoControllerFactory(provider, actionTypes, chromePosition))
             .AddOptions()
             .AddLogging();
         services.AddHttpClient<ChromeHttpClient>();

@@ -209,12 +209,12 @@ public sealed class WbdoControllerFactory : IDisposable
         log.Information("Closing all chrome drivers...");
         // The dictionary is copied to an array so that entries can be removed while looping; a
         // controller that throws on dispose stays in the dictionary.
-        foreach (var dict in _wbdoControllers.ToArray())
+        foreach (var entry in _wbdoControllers.ToArray())
         {
             try
             {
-                dict.Value.Dispose();
-                _wbdoControllers.Remove(dict.Key);
+                entry.Value.Dispose();
+                _wbdoControllers.Remove(entry.Key);
             }
             catch (Exception)
             {

@@ -63,15 +63,15 @@ internal class SelectOrdersAction : IBrowserAction
 
         // Matches by order reference and caps the set at 25, which matches the grid's default page
         // size used in GetOrderKeys.
-        var pagesToSelect = OrderGridHelpers
+        var ordersToSelect = OrderGridHelpers
             .GetOrderKeys(driver)
             .Where(x => cvosIdsToSelect.Contains(x.CvosOrderReference))
             .Take(25)
             .ToHashSet();
 
         // First() throws when none of the requested ids are in the grid.
-        var pageNumber = pagesToSelect.First().Page;
-        if (pagesToSelect.Any(x => x.Page != pageNumber))
+        var pageNumber = ordersToSelect.First().Page;
+        if (ordersToSelect.Any(x => x.Page != pageNumber))
         {
             throw new NotImplementedException(
                 "Selecting orders across multiple pages is not yet implemented"
@@ -100,7 +100,7 @@ internal class SelectOrdersAction : IBrowserAction
             using var logRowIdCtx = LogContext.PushProperty("RowId", rowId);
 
             // Rows are matched on the DOM id against the RowId taken from grid data.
-            var shouldBeChecked = pagesToSelect.Any(x => x.RowId == rowId);
+            var shouldBeChecked = ordersToSelect.Any(x => x.RowId == rowId);
             if (TryEnsureOrderCheckedState(currRow, shouldBeChecked))
             {
                 if (shouldBeChecked)

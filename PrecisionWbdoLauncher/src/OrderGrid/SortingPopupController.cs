@@ -216,11 +216,11 @@ public class SortingPopupController
       // Each option ID becomes a separate script argument; the script pops the last argument as
       // Selenium's completion callback, so the IDs must be passed as the params array and not as
       // one nested value.
-      object[] result = optionsToSelect.ToArray();
+      object[] scriptArguments = optionsToSelect.ToArray();
 
       // Blocks until the script calls done or the driver's async script timeout expires; a
       // returned 'ERR:' string is not inspected here.
-      js.ExecuteAsyncScript(script, result);
+      js.ExecuteAsyncScript(script, scriptArguments);
       log.Information("Filter selection completed");
       return this;
     }

@@ -14,16 +14,16 @@ internal static class Helpers
 
     public static WholesaleVehicle GetWholesaleVehicle(string vehicle)
     {
-        var array = WholesaleVehicles
+        var matches = WholesaleVehicles
             .Where(x => x.VehicleName.Equals(vehicle, StringComparison.OrdinalIgnoreCase) ||
                         x.WholesaleVehicleName.Equals(vehicle, StringComparison.OrdinalIgnoreCase))
             .ToArray();
-        if (array.Any())
+        if (matches.Any())
         {
             // "ESCAPE" matches more than one entry, and the last match is taken for it; every
             // other name takes the first match.
-            if (vehicle.Equals("ESCAPE", StringComparison.OrdinalIgnoreCase)) return array.Last();
-            return array.First();
+            if (vehicle.Equals("ESCAPE", StringComparison.OrdinalIgnoreCase)) return matches.Last();
+            return matches.First();
         }
 
         throw new BrowserActionException($"'{vehicle}' doesn't exist. Refresh your list. If this persists, please let IT know.", false, nameof(GetWholesaleVehicle));
