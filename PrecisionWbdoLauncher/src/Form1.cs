@@ -186,8 +186,7 @@ namespace Precision.WbdoLauncher
 
         private void tbSearch_KeyPress(object? sender, KeyPressEventArgs e)
         {
-            // 27 is Escape, which clears the search.
-            if (e.KeyChar == 27)
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 tbSearch.Clear();
                 e.Handled = true;

@@ -49,7 +49,7 @@ public class RemoteListener : BackgroundService
         {
             try
             {
-                using NamedPipeServerStream pipeServer = new("PrecisionWbdoLogin", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                using NamedPipeServerStream pipeServer = new(Pipe.Name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 log.Information("Waiting for client connection...");
                 // Cancellation here throws OperationCanceledException, which is not caught and
                 // ends the listener loop.
@@ -180,7 +180,7 @@ public class RemoteListener : BackgroundService
 
                 // A request with no response pipe name gets no reply, even on failure.
                 if (message.ResponsePipeName.IsNotNullOrEmpty())
-                    await SendCompletedResponse(message.ResponsePipeName!, response);
+                    await SendCompletedResponse(message.ResponsePipeName, response);
 
             }
         }
