@@ -24,7 +24,7 @@ internal static class HelperExtensions
             // Any brand other than exactly "FORD" (case-sensitive) selects the Lincoln division
             // element.
             var brandID = brand == "FORD" ? "fordDeal" : "linDeal";
-            if (driver.TryGetElement(By.CssSelector($"span[id='" + brandID + "']"), out IWebElement? ddBrand))
+            if (driver.TryGetElement(By.CssSelector($"span[id='{brandID}']"), out IWebElement? ddBrand))
             {
                 var dealerSelected = ddBrand.GetDomAttribute("class") ?? string.Empty;
                 // "on" in the class marks the active division; a substring check also matches any
@@ -37,7 +37,7 @@ internal static class HelperExtensions
                     //This will be set to active by JS from wbdo.  Page might not show loaded until active is set
                     new WebDriverWait(driver, TimeSpan.FromSeconds(5)).Until(d =>
                     {
-                        var active = d.FindElement(By.CssSelector($"span[id='" + brandID + "']")).GetDomAttribute("class") ?? string.Empty;
+                        var active = d.FindElement(By.CssSelector($"span[id='{brandID}']")).GetDomAttribute("class") ?? string.Empty;
                         return active.Contains("on");
                     });
                 }

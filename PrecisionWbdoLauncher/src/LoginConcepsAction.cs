@@ -124,8 +124,7 @@ namespace Precision.WbdoLauncher
             {
                 try
                 {
-                    var temp = GoogleFactory.ParseIDPSheet(d.DealerName, idpSheetValues, idpSettings);
-                    dealerAndParsedIdp.Add(d, temp);
+                    dealerAndParsedIdp.Add(d, GoogleFactory.ParseIDPSheet(d.DealerName, idpSheetValues, idpSettings));
                 }
                 catch (Exception e)
                 {

@@ -58,7 +58,7 @@ namespace Precision.WbdoLauncher
             }
             else
             {
-                throw new BrowserActionException($"Cannot find and select the vehicle dropdown in Wbdo",
+                throw new BrowserActionException("Cannot find and select the vehicle dropdown in Wbdo",
                     false, nameof(NavigateToVehicle));
             }
         }

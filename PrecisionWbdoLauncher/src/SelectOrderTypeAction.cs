@@ -20,7 +20,7 @@ namespace Precision.WbdoLauncher
         {
             driver.SelectTab(WBDO_TAB);
             log.Information("SelectOrderType:{orderType}", arguments);
-            driver.FindElement(By.CssSelector($"div[id='orderTypeId']")).Click();
+            driver.FindElement(By.CssSelector("div[id='orderTypeId']")).Click();
 
             if (driver.IsElementPresent(By.CssSelector($"li[id='{arguments}']")))
             {

@@ -60,8 +60,7 @@ namespace Precision.WbdoLauncher.Remote
         /// </summary>
         public RemoteRequest ShouldWaitUntilDone()
         {
-            Random Random = new Random();
-            var randomId = Random.Next(1, 101);
+            var randomId = new Random().Next(1, 101);
 
             _request.ResponsePipeName = $"{Pipe.ResponseName}-{randomId}";
             return this;

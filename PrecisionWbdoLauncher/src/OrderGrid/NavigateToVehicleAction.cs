@@ -57,7 +57,7 @@ internal class NavigateToVehicleAction : IBrowserAction
 
         // Reached only when the vehicle dropdown itself is missing.
         throw new BrowserActionException(
-            $"Cannot find and select the vehicle dropdown in Wbdo",
+            "Cannot find and select the vehicle dropdown in Wbdo",
             false,
             nameof(NavigateToVehicle)
         );

@@ -112,20 +112,20 @@ internal static class OrderGridHelpers
         var hideTargetClass = shouldSelectAll ? "img.selAllTab" : "img.deSelAllTab";
         var showTargetClass = shouldSelectAll ? "img.deSelAllTab" : "img.selAllTab";
 
-        var script = $@"
+        var script = @"
             var toShowClassName = arguments[0];
             var toHideClassName = arguments[1];
             
             var toHide = document.querySelector(toHideClassName);
-            if (toHide) {{
+            if (toHide) {
                 toHide.classList.add('hide');
-            }}
+            }
 
             var toShow = document.querySelector(toShowClassName);
-            if (toShow) {{
+            if (toShow) {
                 toShow.classList.remove('hide');
                 toShow.click();
-            }}";
+            }";
 
         driver.ExecuteJavaScript(script, showTargetClass, hideTargetClass);
     }
@@ -178,7 +178,7 @@ internal static class OrderGridHelpers
         ToggleSelectAll(driver, false);
 
         var currentPage = driver
-            .FindElement(By.CssSelector($".order-pg-pages span.selected"))
+            .FindElement(By.CssSelector(".order-pg-pages span.selected"))
             .Text;
 
         if (currentPage != pageNumber.ToString())

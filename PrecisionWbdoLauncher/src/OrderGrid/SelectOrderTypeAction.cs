@@ -23,13 +23,13 @@ internal class SelectOrderTypeAction : IBrowserAction
 
         logger.Information("SelectOrderTypeFilter:{orderType}", orderTypeName);
         IWebElement selectOrderType = driver.FindElement(
-            By.CssSelector($"div[id='orderTypeId']")
+            By.CssSelector("div[id='orderTypeId']")
         );
 
         // The order type name is used directly as an element id in the selectors.
         if (
             driver.IsElementPresent(
-                By.CssSelector($"span#" + orderTypeName + @".selectedValue")
+                By.CssSelector($"span#{orderTypeName}.selectedValue")
             )
         )
         {
@@ -41,9 +41,9 @@ internal class SelectOrderTypeAction : IBrowserAction
         // Gives the dropdown list a moment to render before looking up the option.
         Thread.Sleep(100);
 
-        if (driver.IsElementPresent(By.CssSelector($"li[id='" + orderTypeName + @"']")))
+        if (driver.IsElementPresent(By.CssSelector($"li[id='{orderTypeName}']")))
         {
-            driver.FindElement(By.CssSelector($"li[id='" + orderTypeName + @"']")).Click();
+            driver.FindElement(By.CssSelector($"li[id='{orderTypeName}']")).Click();
             driver.WaitWhileOrderGridIsBusy();
             return true;
         }

@@ -59,8 +59,6 @@ internal class SelectOrdersAction : IBrowserAction
 
         var countSelected = 0;
 
-        var all = OrderGridHelpers.GetOrderKeys(driver);
-
         // Matches by order reference and caps the set at 25, which matches the grid's default page
         // size used in GetOrderKeys.
         var ordersToSelect = OrderGridHelpers
@@ -80,7 +78,7 @@ internal class SelectOrdersAction : IBrowserAction
 
         // The jqgfirstrow row is jqGrid's sizing row and has no checkbox, so it is excluded.
         var visibleOrderRows = driver
-            .FindElements(By.CssSelector($"#OrderGrid tbody" + " tr:not(.jqgfirstrow)"))
+            .FindElements(By.CssSelector("#OrderGrid tbody tr:not(.jqgfirstrow)"))
             .ToArray();
 
         log.Information("{cnt} orders visible in the grid", visibleOrderRows.Length);
@@ -125,7 +123,7 @@ internal class SelectOrdersAction : IBrowserAction
     {
         if (
             orderRow.TryGetElement(
-                By.CssSelector($@"td[aria-describedby='OrderGrid_checkCol'] span.cbox"),
+                By.CssSelector("td[aria-describedby='OrderGrid_checkCol'] span.cbox"),
                 out var orderCbox
             )
         )

@@ -80,7 +80,7 @@ internal class CommitWholesaleAction : IBrowserAction
         {
             var allInputs = driver
                 .FindElement(By.Id(entry.FeatureCode))
-                .FindElements(By.XPath($"following-sibling::td//input"))
+                .FindElements(By.XPath("following-sibling::td//input"))
                 .ToList();
             var commitmentInput = allInputs.ElementAtOrDefault(0);
 
