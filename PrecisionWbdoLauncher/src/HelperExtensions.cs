@@ -26,10 +26,10 @@ internal static class HelperExtensions
             var brandID = brand == "FORD" ? "fordDeal" : "linDeal";
             if (driver.TryGetElement(By.CssSelector($"span[id='{brandID}']"), out IWebElement? ddBrand))
             {
-                var dealerSelected = ddBrand.GetDomAttribute("class") ?? string.Empty;
+                var divisionClass = ddBrand.GetDomAttribute("class") ?? string.Empty;
                 // "on" in the class marks the active division; a substring check also matches any
                 // class name containing "on".
-                if (!dealerSelected.Contains("on"))
+                if (!divisionClass.Contains("on"))
                 {
                     Log.Information("Switching to {brand} division", brand.ToUpper());
                     ddBrand.Click();

@@ -86,7 +86,7 @@ internal static partial class Program
         var chromePosition = ChromeWindowLocation.Read();
 
         _ = services
-            .AddIActions(actionTypes)
+            .AddBrowserActions(actionTypes)
             .AddDbContext<LocalDataContext>(options =>
                 options.UseSqlServer("Server=127.0.0.1,3413;Database=Precision_App_Config;user id='WbdoLauncher';password='<password>';TrustServerCertificate=true;"))
             .AddSingleton(chromePosition)
@@ -105,7 +105,7 @@ internal static partial class Program
     /// Registers each concrete action type as transient, skipping any type already registered so an
     /// explicit registration wins.
     /// </summary>
-    static IServiceCollection AddIActions(this IServiceCollection services, Type[] actionTypes)
+    static IServiceCollection AddBrowserActions(this IServiceCollection services, Type[] actionTypes)
     {
         foreach (Type implementation in actionTypes)
         {
