@@ -3,7 +3,7 @@ using Precision.WbdoLauncher.Remote;
 // Sends one request to the running launcher and prints its answer.
 //   PrecisionWbdoLauncherRemote.Example.exe [--wait] DEALERCODE [ACTION[=ARGUMENTS] ...]
 //   PrecisionWbdoLauncherRemote.Example.exe --close-all
-// e.g. --wait F1234 "FilterOrdersAction=OrderGrid_status|Saved,Unscheduled-Clean"
+// e.g. --wait F1234 "SelectOrderTypeAction=Stock" "FilterOrdersAction=OrderGrid_status|Saved,Unscheduled-Clean"
 if (args.Contains("--close-all"))
 {
     await RemoteRequest.SendCloseAllBrowsersRequestAsync();
